@@ -37,7 +37,7 @@ namespace RemoteMac
                         if(int.TryParse(tokens[i],out _) || tokens[i] == "student") break;
                         programTokens.Add(tokens[i]);
                     }
-                    var program = string.Join('_',programTokens);
+                    var program = string.Join("_",programTokens);
                     var computerGroup = ComputerGroup.GetByProgram(program);
                     if(computerGroup != null)
                         return computerGroup;
