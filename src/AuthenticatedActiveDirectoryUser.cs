@@ -1,0 +1,26 @@
+using System;
+using System.DirectoryServices;
+
+namespace RemoteMac
+{
+    public class AuthenticatedActiveDirectoryUser : AuthenticatedUserBase
+    {
+        /// <summary>
+        /// Binds to the directory as the user and reads the user's groups. Throws when the bind
+        /// fails or the user is not found.
+        /// </summary>
+        public AuthenticatedActiveDirectoryUser(string domain, string userName, string password)
+            : base(userName, password)
+        {
+            using (var entry = new DirectoryEntry("LDAP://" + domain, userName, password))
+            using (var searcher = new DirectorySearcher(entry, "(sAMAccountName=" + userName + ")", new[] { "memberOf" }))
+            {
+                var result = searcher.FindOne() ?? throw new InvalidOperationException(userName + " is not in the directory.");
+                // "CN=Staff,OU=Groups,DC=directory,DC=example" gives "Staff".
+                foreach (string memberOf in result.Properties["memberOf"])
+                    groups.Add(memberOf.Split(',')[0].Substring("CN=".Length));
+            }
+            IsStaffUser = groups.Contains("Staff");
+        }
+    }
+}
