@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Xunit;
+
+namespace RemoteMac.Tests
+{
+    /// <summary>
+    /// Each test starts the program as Program.Main does, against the stand-ins that stubs/start runs,
+    /// and plays the user's part: a timer hands the newest open form to each step in turn.
+    /// </summary>
+    public class JobTests
+    {
+        private const string Share = "/tmp/NOM";
+        private readonly List<string> messages = new List<string>();
+
+        [Fact]
+        public void Start_OpensLoginFirst_AndCancelClosesTheProgram()
+        {
+            RunProgram(On<LoginForm>(login => Click(login, "KoButton")));
+        }
+
+        [Fact]
+        public void Student_LogsIn_AndGetsTheRoomsOfTheGroupOfThisSemester()
+        {
+            FillShare("A12/mac01.txt", "A14/", "B20/mac03.txt", "Z99/mac09.txt");
+            RunProgram(
+                On<LoginForm>(CheckLogin),
+                Message("Check username and password and try again."),
+                On<MainForm>(main => Close(main, rooms => Assert.Equal(new[] { "A12", "A14" }, rooms.OrderBy(room => room)))));
+        }
+
+        [Fact]
+        public void UserWithNoGroupThisSemester_IsTold_AndTheProgramCloses()
+        {
+            RunProgram(
+                On<LoginForm>(login => LogIn(login, "guest1", "guest-pass")),
+                Message("You are not part of a group that has remote access to Lab machines. If you think this is in error, please reach out to support@campus.example"));
+        }
+
+        [Fact]
+        public void Staff_PicksAProgram_AndGetsItsRooms()
+        {
+            FillShare("A12/mac01.txt", "B20/mac03.txt");
+            RunProgram(
+                On<LoginForm>(login => LogIn(login, "staff1", "staff-pass")),
+                On<ProgramSelectorForm>(selector => PickProgram(selector, "Game Design")),
+                On<MainForm>(main => Close(main, rooms => Assert.Equal(new[] { "B20" }, rooms))));
+        }
+
+        [Fact]
+        public void Connect_TakesTheEarliestFreeMachine_RunsThePlayer_AndRebootsIt()
+        {
+            FillShare("A12/mac01.txt", "A12/mac02.txt");
+            File.SetLastWriteTime(Share + "/A12/mac02.txt", DateTime.Now.AddHours(-1));
+            var config = Path.Combine(Path.GetTempPath(), "nomachine-config.nxs");
+            File.Delete(config);
+            // True when mac02 is taken while mac01 is still free.
+            var takenFirst = Task.Run(() => {
+                while (File.Exists(Share + "/A12/mac02.txt")) System.Threading.Thread.Sleep(20);
+                return File.Exists(Share + "/A12/mac01.txt");
+            });
+            var statuses = new List<string>();
+
+            RunProgram(
+                On<LoginForm>(login => LogIn(login, "student1", "student-pass")),
+                On<MainForm>(main => PickRoom(main, "A12", statuses)));
+
+            Assert.True(takenFirst.Wait(1000) && takenFirst.Result);
+            Assert.Contains("key=\"Server host\" value=\"mac02.lab.example\"", File.ReadAllText(config));
+            foreach (var status in new[] { "NoMachine service ready", "NoMachine is running", "Remote system reboot confirmed" })
+                Assert.Contains(status, statuses);
+            Assert.Equal("Machine released", statuses.Last());
+        }
+
+        [Fact]
+        public void Connect_SaysWhenARoomIsEmpty_OrHasNoFreeMachine()
+        {
+            FillShare("A14/", "A16/mac06.lock");
+            var statuses = new List<string>();
+            RunProgram(
+                On<LoginForm>(login => LogIn(login, "student1", "student-pass")),
+                On<MainForm>(main => {
+                    PickRoom(main, "A14", statuses);
+                    PickRoom(main, "A16", statuses);
+                    main.Close();
+                }));
+            Assert.Equal(new[] { "No machines available in room A14", "Sorry, seems this room ran out of available machines." }, statuses);
+        }
+
+        private void CheckLogin(LoginForm form)
+        {
+            var errors = Field<ErrorProvider>(form, "errorProvider");
+            Click(form, "OkButton");
+            Assert.Equal("The username cannot be empty.", errors.GetError(Field<TextBox>(form, "userNameBox")));
+            Assert.Equal("The password cannot be empty.", errors.GetError(Field<TextBox>(form, "passwordBox")));
+
+            LogIn(form, "student1", "wrong");
+            Assert.Equal(new[] { "Check username and password and try again." }, messages);
+            Assert.Equal("", Field<TextBox>(form, "passwordBox").Text);
+            Assert.Null(form.User);
+
+            LogIn(form, "student1", "student-pass");
+            Assert.Equal(DialogResult.OK, form.DialogResult);
+            Assert.False(form.User.IsStaffUser);
+        }
+
+        private static void LogIn(Form form, string userName, string password)
+        {
+            Field<TextBox>(form, "userNameBox").Text = userName;
+            Field<TextBox>(form, "passwordBox").Text = password;
+            Click(form, "OkButton");
+        }
+
+        private static void PickProgram(Form form, string program)
+        {
+            var programs = Field<ComboBox>(form, "ProgramBox");
+            Assert.Equal(new[] { "Game Art", "Game Design" }, programs.Items.Cast<object>().Select(group => group.ToString()));
+            Assert.False(Field<Button>(form, "OkButton").Enabled);
+            programs.SelectedIndex = programs.FindStringExact(program);
+            Assert.True(Field<Button>(form, "OkButton").Enabled);
+            Click(form, "OkButton");
+        }
+
+        /// <summary>
+        /// Picks the room as the user does; the status texts set from then on go to statuses.
+        /// </summary>
+        private static void PickRoom(Form form, string room, List<string> statuses)
+        {
+            var status = Field<ToolStripStatusLabel>(form, "StatusLabel");
+            EventHandler record = (sender, e) => statuses.Add(status.Text);
+            status.TextChanged += record;
+            Field<ToolStripComboBox>(form, "RoomBox").SelectedItem = room;
+            status.TextChanged -= record;
+        }
+
+        private static void Close(Form form, Action<IEnumerable<string>> checkRooms)
+        {
+            checkRooms(Field<ToolStripComboBox>(form, "RoomBox").Items.Cast<string>());
+            form.Close();
+        }
+
+        private static (Func<Form, bool>, Action<Form>) On<T>(Action<T> act) where T : Form
+            => (form => form is T, form => act((T)form));
+
+        private (Func<Form, bool>, Action<Form>) Message(string text) => (
+            form => form.GetType().Name == "MessageBoxForm",
+            form => {
+                messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+                Assert.Equal(text, messages.Last());
+                form.Close();
+            });
+
+        private static void Click(Form form, string button) => Field<Button>(form, button).PerformClick();
+
+        private static T Field<T>(object owner, string name)
+            => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        /// <summary>
+        /// Fills the room share: "A12/mac01.txt" is a machine's file, "A14/" an empty room.
+        /// </summary>
+        private static void FillShare(params string[] paths)
+        {
+            foreach (var path in paths)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Share, path)));
+                if (!path.EndsWith("/")) File.WriteAllText(Path.Combine(Share, path), "");
+            }
+        }
+
+        /// <summary>
+        /// Runs Program.Main on this thread. A timer hands the newest open form to the next step once
+        /// the form is the one that step waits for; the step then runs from the form's message queue,
+        /// so that a dialog it opens is handed on in turn. Fails when a step fails, when Main ends
+        /// before every step has run, or when a minute passes.
+        /// </summary>
+        private static void RunProgram(params (Func<Form, bool> isReady, Action<Form> act)[] steps)
+        {
+            var next = 0;
+            Exception failure = null;
+            var clock = Stopwatch.StartNew();
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) => {
+                    var forms = Application.OpenForms.Cast<Form>().ToList();
+                    if (forms.Count == 0) return;
+                    if (failure == null && clock.Elapsed > TimeSpan.FromMinutes(1))
+                        failure = new TimeoutException($"Step {next + 1} of {steps.Length} still waits.");
+                    // After a failure the forms are closed one by one, newest first.
+                    if (failure != null) forms.Last().Close();
+                    else if (next < steps.Length && steps[next].isReady(forms.Last()))
+                    {
+                        var step = steps[next++];
+                        forms.Last().BeginInvoke((Action)(() => {
+                            try { step.act(forms.Last()); }
+                            catch (Exception ex) { failure = failure ?? ex; }
+                        }));
+                    }
+                };
+                timer.Start();
+                typeof(MainForm).Assembly.EntryPoint.Invoke(null, null);
+            }
+            if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
+            Assert.Equal(steps.Length, next);
+            // SmbShare.Dispose removes the share with an rm that runs on after it returns.
+            // (Mono's WaitForExit returns at once for a process it looks up.)
+            foreach (var rm in Process.GetProcessesByName("rm"))
+                while (!rm.HasExited) System.Threading.Thread.Sleep(20);
+        }
+    }
+}
