@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using System.Threading.Tasks;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -61,18 +61,20 @@ namespace RemoteMac.Tests
             File.SetLastWriteTime(Share + "/A12/mac02.txt", DateTime.Now.AddHours(-1));
             var config = Path.Combine(Path.GetTempPath(), "nomachine-config.nxs");
             File.Delete(config);
-            // True when mac02 is taken while mac01 is still free.
-            var takenFirst = Task.Run(() => {
-                while (File.Exists(Share + "/A12/mac02.txt")) System.Threading.Thread.Sleep(20);
-                return File.Exists(Share + "/A12/mac01.txt");
+            // Set when mac02 is taken while mac01 is still free.
+            var takenFirst = false;
+            var watcher = new Thread(() => {
+                while (File.Exists(Share + "/A12/mac02.txt")) Thread.Sleep(20);
+                takenFirst = File.Exists(Share + "/A12/mac01.txt");
             });
+            watcher.Start();
             var statuses = new List<string>();
 
             RunProgram(
                 On<LoginForm>(login => LogIn(login, "student1", "student-pass")),
                 On<MainForm>(main => PickRoom(main, "A12", statuses)));
 
-            Assert.True(takenFirst.Wait(1000) && takenFirst.Result);
+            Assert.True(watcher.Join(1000) && takenFirst);
             Assert.Contains("key=\"Server host\" value=\"mac02.lab.example\"", File.ReadAllText(config));
             foreach (var status in new[] { "NoMachine service ready", "NoMachine is running", "Remote system reboot confirmed" })
                 Assert.Contains(status, statuses);
@@ -185,7 +187,7 @@ namespace RemoteMac.Tests
             var next = 0;
             Exception failure = null;
             var clock = Stopwatch.StartNew();
-            using (var timer = new Timer { Interval = 100 })
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
             {
                 timer.Tick += (sender, e) => {
                     var forms = Application.OpenForms.Cast<Form>().ToList();
@@ -211,7 +213,7 @@ namespace RemoteMac.Tests
             // SmbShare.Dispose removes the share with an rm that runs on after it returns.
             // (Mono's WaitForExit returns at once for a process it looks up.)
             foreach (var rm in Process.GetProcessesByName("rm"))
-                while (!rm.HasExited) System.Threading.Thread.Sleep(20);
+                while (!rm.HasExited) Thread.Sleep(20);
         }
     }
 }
