@@ -17,24 +17,19 @@ for (const line of fs.readFileSync(`${__dirname}/users.txt`, 'utf8').split('\n')
     dn: `CN=${name},OU=Users,DC=directory,DC=example`,
     attributes: {
       sAMAccountName: name,
-      objectClass: 'user',
       memberOf: groups.split(',').filter(Boolean).map(g => `CN=${g.replace('{semester}', semester)},OU=Groups,DC=directory,DC=example`)
     }
   }
 }
 
-// Mono binds with the bare user name; a full user DN is taken too.
-function userOf (bindName) {
-  const name = String(bindName).replace(/^cn=([^,]*),.*$/i, '$1').toLowerCase()
-  return users[name]
-}
-
 const server = ldap.createServer({ strictDN: false })
 
 server.bind('', (req, res, next) => {
-  const user = userOf(req.dn)
-  console.log(`directory: bind as ${req.dn}: ${user && user.password === req.credentials ? 'accepted' : 'refused'}`)
-  if (!user || user.password !== req.credentials) return next(new ldap.InvalidCredentialsError())
+  // Mono binds with the bare user name.
+  const user = users[String(req.dn).toLowerCase()]
+  const accepted = Boolean(user) && user.password === req.credentials
+  console.log(`directory: bind as ${req.dn}: ${accepted ? 'accepted' : 'refused'}`)
+  if (!accepted) return next(new ldap.InvalidCredentialsError())
   res.end()
   return next()
 })
