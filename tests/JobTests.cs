@@ -190,17 +190,17 @@ namespace RemoteMac.Tests
             using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
             {
                 timer.Tick += (sender, e) => {
-                    var forms = Application.OpenForms.Cast<Form>().ToList();
-                    if (forms.Count == 0) return;
+                    var form = Application.OpenForms.Cast<Form>().LastOrDefault();
+                    if (form == null) return;
                     if (failure == null && clock.Elapsed > TimeSpan.FromMinutes(1))
                         failure = new TimeoutException($"Step {next + 1} of {steps.Length} still waits.");
                     // After a failure the forms are closed one by one, newest first.
-                    if (failure != null) forms.Last().Close();
-                    else if (next < steps.Length && steps[next].isReady(forms.Last()))
+                    if (failure != null) form.Close();
+                    else if (next < steps.Length && steps[next].isReady(form))
                     {
                         var step = steps[next++];
-                        forms.Last().BeginInvoke((Action)(() => {
-                            try { step.act(forms.Last()); }
+                        form.BeginInvoke((Action)(() => {
+                            try { step.act(form); }
                             catch (Exception ex) { failure = failure ?? ex; }
                         }));
                     }
