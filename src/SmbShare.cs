@@ -68,10 +68,10 @@ namespace RemoteMac
             }
             else
             {
-                // Process.Start returns without waiting, so mkdir and mount may still be running
-                // when the share is first read.
-                Process.Start("mkdir", pathToRoomDirectory = "/tmp/NOM");
-                Process.Start("mount", "-t smbfs -o nobrowse smb://example\\user:<password>@nom\\available " + pathToRoomDirectory + "/");
+                // Each command is waited for, so mount finds its mount point and the share is
+                // mounted before it is first read.
+                using (var mkdir = Process.Start("mkdir", pathToRoomDirectory = "/tmp/NOM")) mkdir.WaitForExit();
+                using (var mount = Process.Start("mount", "-t smbfs -o nobrowse smb://example\\user:<password>@nom\\available " + pathToRoomDirectory + "/")) mount.WaitForExit();
             }
         }
         ~SmbShare()
@@ -93,8 +93,9 @@ namespace RemoteMac
             }
             else
             {
-                Process.Start("umount", "-f " + pathToRoomDirectory);
-                Process.Start("rm", "-Rf " + pathToRoomDirectory);
+                // rm starts only once umount has ended, so it does not reach into the mounted share.
+                using (var umount = Process.Start("umount", "-f " + pathToRoomDirectory)) umount.WaitForExit();
+                Process.Start("rm", "-Rf " + pathToRoomDirectory).Dispose();
             }
         }
 
