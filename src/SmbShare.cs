@@ -129,7 +129,18 @@ namespace RemoteMac
                 return false;
             }
 
-            File.Delete(pathToComputerAvailable);
+            // The file is renamed before it is deleted: a rename fails once another client has
+            // taken the file, where a delete would not, so only one of them gets true.
+            string pathToComputerTaken = pathToComputerAvailable + "." + Guid.NewGuid();
+            try
+            {
+                File.Move(pathToComputerAvailable, pathToComputerTaken);
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            File.Delete(pathToComputerTaken);
             return true;
         }
         public void Release(RemoteMachine machine)
