@@ -36,6 +36,7 @@ namespace RemoteMac
 
         private readonly bool runningWindows = false;
         private readonly string pathToRoomDirectory;
+        private bool disposed;
 
         public SmbShare()
         {
@@ -62,9 +63,12 @@ namespace RemoteMac
                 );
 
                 // A failed connection throws from the constructor, so there is no instance to
-                // dispose.
+                // dispose, and no finalizer runs to cancel the connection that was never made.
                 if (result != NO_ERROR)
+                {
+                    GC.SuppressFinalize(this);
                     throw new Win32Exception(result);
+                }
             }
             else
             {
@@ -84,6 +88,9 @@ namespace RemoteMac
             // Finalization is suppressed before any teardown, so a throw below does not lead to a
             // second run from the finalizer.
             GC.SuppressFinalize(this);
+            // A second call finds the connection already cancelled and the share already removed.
+            if (disposed) return;
+            disposed = true;
 
             if (runningWindows)
             {
@@ -109,10 +116,12 @@ namespace RemoteMac
         {
             get
             {
-                var ping = new Ping()
-                    .Send("203.0.113.10");
+                using (var pinger = new Ping())
+                {
+                    var ping = pinger.Send("203.0.113.10");
 
-                return ping.Status == IPStatus.Success;
+                    return ping.Status == IPStatus.Success;
+                }
             }
         }
 
