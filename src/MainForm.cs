@@ -137,8 +137,12 @@ namespace RemoteMac
 
 
 
-            // If no-machine is not installed or file is missing it will show a message.
-            if (!vncProcess.Start()) {
+            // If no-machine is not installed or file is missing it will show a message. A missing
+            // player makes Start throw, not return false; the process is dropped, as none runs.
+            bool started;
+            try { started = vncProcess.Start(); } catch (Win32Exception) { started = false; }
+            if (!started) {
+                vncProcess = null;
                 MessageBox.Show(StatusLabel.Text="Unable to start the Remote Control application, Is No-Machine Installed?");
                 this.Close();
             }
@@ -324,6 +328,7 @@ namespace RemoteMac
             if (disposing && components != null) {
                 components.Dispose();
             }
+            if (disposing) vncProcess?.Dispose();
             base.Dispose(disposing);
         }
 

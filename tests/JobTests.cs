@@ -79,6 +79,22 @@ namespace RemoteMac.Tests
             foreach (var status in new[] { "NoMachine service ready", "NoMachine is running", "Remote system reboot confirmed" })
                 Assert.Contains(status, statuses);
             Assert.Equal("Machine released", statuses.Last());
+
+            // Without the player the user is told, and the Mac is still rebooted.
+            FillShare("B20/mac03.txt");
+            statuses.Clear();
+            var player = "/Program Files (x86)/NoMachine/bin/nxplayer.exe";
+            File.Move(player, player + ".away");
+            try
+            {
+                RunProgram(
+                    On<LoginForm>(login => LogIn(login, "staff1", "staff-pass")),
+                    On<ProgramSelectorForm>(selector => PickProgram(selector, "Game Design")),
+                    On<MainForm>(main => PickRoom(main, "B20", statuses)),
+                    Message("Unable to start the Remote Control application, Is No-Machine Installed?"));
+            }
+            finally { File.Move(player + ".away", player); }
+            Assert.Equal(new[] { "Remote system reboot confirmed", "Machine released" }, statuses.Skip(statuses.Count - 2));
         }
 
         [Fact]
