@@ -263,7 +263,7 @@ namespace RemoteMac
                 // directory groups for the current semester.
                 if(user.IsStaffUser) {
                     using (var programSelector = new ProgramSelectorForm()) {
-                        if (programSelector.ShowDialog(this) != DialogResult.OK) Close();
+                        if (programSelector.ShowDialog(this) != DialogResult.OK) { Close(); return; }
                         else group = programSelector.SelectedProgram;
                     }
                 }else group = user.GetComputerGroup(Config.GetCurrentSemesterCode());

@@ -52,6 +52,12 @@ namespace RemoteMac.Tests
                 On<LoginForm>(login => LogIn(login, "staff1", "staff-pass")),
                 On<ProgramSelectorForm>(selector => PickProgram(selector, "Game Design")),
                 On<MainForm>(main => Close(main, rooms => Assert.Equal(new[] { "B20" }, rooms))));
+
+            // Cancel closes the program without telling staff they are in no group.
+            RunProgram(
+                On<LoginForm>(login => LogIn(login, "staff1", "staff-pass")),
+                On<ProgramSelectorForm>(selector => Click(selector, "KoButton")));
+            Assert.Empty(messages);
         }
 
         [Fact]
@@ -196,7 +202,7 @@ namespace RemoteMac.Tests
         /// Runs Program.Main on this thread. A timer hands the newest open form to the next step once
         /// the form is the one that step waits for; the step then runs from the form's message queue,
         /// so that a dialog it opens is handed on in turn. Fails when a step fails, when Main ends
-        /// before every step has run, or when a minute passes.
+        /// before every step has run, or when a minute passes; a program that then hangs is stopped.
         /// </summary>
         private static void RunProgram(params (Func<Form, bool> isReady, Action<Form> act)[] steps)
         {
@@ -206,10 +212,12 @@ namespace RemoteMac.Tests
             using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
             {
                 timer.Tick += (sender, e) => {
-                    var form = Application.OpenForms.Cast<Form>().LastOrDefault();
-                    if (form == null) return;
                     if (failure == null && clock.Elapsed > TimeSpan.FromMinutes(1))
                         failure = new TimeoutException($"Step {next + 1} of {steps.Length} still waits.");
+                    // A program still running a minute after that hangs; throwing ends its loop.
+                    if (clock.Elapsed > TimeSpan.FromMinutes(2)) throw failure;
+                    var form = Application.OpenForms.Cast<Form>().LastOrDefault();
+                    if (form == null) return;
                     // After a failure the forms are closed one by one, newest first.
                     if (failure != null) form.Close();
                     else if (next < steps.Length && steps[next].isReady(form))
