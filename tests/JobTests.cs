@@ -90,6 +90,7 @@ namespace RemoteMac.Tests
             FillShare("B20/mac03.txt");
             statuses.Clear();
             var player = "/Program Files (x86)/NoMachine/bin/nxplayer.exe";
+            File.Delete(player + ".away"); // left by a run that ended here
             File.Move(player, player + ".away");
             try
             {
