@@ -94,7 +94,7 @@ namespace RemoteMac
 
             if (runningWindows)
             {
-                int result = WNetCancelConnection2(pathToRoomDirectory, 0x00000001, false);
+                int result = WNetCancelConnection2(pathToRoomDirectory, CONNECT_UPDATE_PROFILE, false);
 
                 if (result != NO_ERROR) throw new Win32Exception(result);
             }
