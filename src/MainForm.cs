@@ -123,7 +123,7 @@ namespace RemoteMac
 
             // The file name is fixed, so each session overwrites the previous config.
             File.WriteAllText(filepath, configFileContent, System.Text.Encoding.UTF8);
-            StatusLabel.Text = filepath.ToString();
+            StatusLabel.Text = filepath;
           
             //launch NoMachine player, pass the config file
             //Creates a process for the .nxs file
