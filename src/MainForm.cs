@@ -73,29 +73,29 @@ namespace RemoteMac
                 sshclient.Connect();
 
                 // Uses a shell stream to send multiple commands to the remote mac and wait for their output
-                var streammer = sshclient.CreateShellStream("input", 0, 0, 0, 0, 1000000);
+                var shellStream = sshclient.CreateShellStream("input", 0, 0, 0, 0, 1000000);
 
                 // Waits for the shell prompt before sending commands. A timeout here does not stop
                 // the sequence.
-                streammer.Expect("remote$", TimeSpan.FromSeconds(15));
+                shellStream.Expect("remote$", TimeSpan.FromSeconds(15));
 
 
                 // Restarts the NoMachine service, waits for the terminal response and sends the password.
-                streammer.WriteLine("sudo -S /etc/NX/nxserver --restart");
+                shellStream.WriteLine("sudo -S /etc/NX/nxserver --restart");
 
                 // sudo -S reads the password from standard input, so it is written only after the
                 // prompt appears.
-                streammer.Expect("Password:", TimeSpan.FromSeconds(15));
+                shellStream.Expect("Password:", TimeSpan.FromSeconds(15));
 
-                streammer.WriteLine("<ssh-password>");
+                shellStream.WriteLine("<ssh-password>");
 
-                streammer.Expect("NX> 111 New connections to NoMachine server are enabled.", TimeSpan.FromSeconds(10));
+                shellStream.Expect("NX> 111 New connections to NoMachine server are enabled.", TimeSpan.FromSeconds(10));
 
                 // Drains remaining output. The loop ends after 2 seconds without a line, and the
                 // ready message only updates the status text.
                 string line = string.Empty;
                 // Reads the output until no line arrives for 2 seconds
-                while ((line = streammer.ReadLine(TimeSpan.FromSeconds(2))) != null) {
+                while ((line = shellStream.ReadLine(TimeSpan.FromSeconds(2))) != null) {
 
                     
                     // if it finds the string it reports the service as ready.
@@ -197,25 +197,25 @@ namespace RemoteMac
                     sshclient.Connect();
 
                     // Uses a shell stream to send multiple commands to the remote mac and wait for their output
-                    var streammer = sshclient.CreateShellStream("input", 0, 0, 0, 0, 1000000);
+                    var shellStream = sshclient.CreateShellStream("input", 0, 0, 0, 0, 1000000);
 
-                    streammer.Expect("remote$", TimeSpan.FromSeconds(5));
+                    shellStream.Expect("remote$", TimeSpan.FromSeconds(5));
                     StatusLabel.Text = "Logged in";
 
                     // Reboot command for the remote system.
-                    streammer.WriteLine("sudo -S shutdown -r now RemoteMac Windows client requested");
+                    shellStream.WriteLine("sudo -S shutdown -r now RemoteMac Windows client requested");
                     StatusLabel.Text = "Reboot request sent";
 
-                    streammer.Expect("Password:", TimeSpan.FromSeconds(5));
+                    shellStream.Expect("Password:", TimeSpan.FromSeconds(5));
 
-                    streammer.WriteLine("<ssh-password>");
+                    shellStream.WriteLine("<ssh-password>");
                     StatusLabel.Text = "Sudo Password sent";
 
                     string line = string.Empty;
 
                     // Stops early on the shutdown message. Otherwise it ends after 2 seconds of
                     // silence, and the release happens either way.
-                    while ((line = streammer.ReadLine(TimeSpan.FromSeconds(2))) != null)
+                    while ((line = shellStream.ReadLine(TimeSpan.FromSeconds(2))) != null)
                     {
                       
                         if (line.Contains("System shutdown time has arrived"))
