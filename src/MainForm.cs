@@ -179,9 +179,9 @@ namespace RemoteMac
                 StatusLabel.Text = "NoMachine is running";
                 //Gets the last proccess ID of no machine
                 //to make sure its the same program
-                Process pkill = allProcess[allProcess.Length - 1];
+                Process player = allProcess[allProcess.Length - 1];
                 //.WaitForExit blocks until the program has quit.
-                pkill.WaitForExit();
+                player.WaitForExit();
                 StatusLabel.Text = "NoMachine has quit";
 
             }
